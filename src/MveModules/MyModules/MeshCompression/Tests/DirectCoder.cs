@@ -1,0 +1,53 @@
+using System;
+using Jaldefen.Mve.Core;
+using Jaldefen.Mve.Visualization;
+using Jaldefen.Mve.Arithmetics;
+using Jaldefen.Mve.Strings.UIComponents;
+using System.IO;
+
+namespace Experiments
+{
+    public class DirectCoder
+    {
+        public static void encode(int[] data, Stream target, int contextCount)
+        {
+            int min = int.MaxValue;
+            int max = int.MinValue;
+            for (int a = 0; a < data.Length; a++)
+            {
+                if (data[a] < min) min = data[a];
+                if (data[a] > max) max = data[a];
+            }
+            BinaryWriter outputBitStream = new BinaryWriter(target);
+            outputBitStream.Write(data.Length);
+            outputBitStream.Write(min);
+            if (max - min < 255)
+            {
+                for (int a = 0; a < data.Length; a++)
+                {
+                    outputBitStream.Write((byte)(data[a] - min));
+                }
+            }
+            else
+            {
+                for (int a = 0; a < data.Length; a++)
+                {
+                    outputBitStream.Write((UInt16)(data[a] - min));
+                }
+            }
+            outputBitStream.Flush();
+        }
+
+        public static int[] decode(Stream source)
+        {
+            BinaryReader inputBitStream = new BinaryReader(source);
+            int length = inputBitStream.ReadInt32();
+            int[] result = new int[length];
+            for (int a = 0; a < length; a++)
+            {
+                result[a] = inputBitStream.ReadInt16();
+            }
+            return result;
+        }
+    }
+}
