@@ -1,9 +1,9 @@
 using System;
 using System.IO;
 
-using Jaldefen.Mve.Core;
-using Jaldefen.Mve.Visualization;
-using Jaldefen.Mve.Strings;
+using Zcu.Mve.Core;
+using Zcu.Mve.Visualization;
+using Zcu.Mve.Strings;
 
 namespace Experiments
 {

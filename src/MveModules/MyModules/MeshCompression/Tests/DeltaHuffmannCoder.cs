@@ -1,7 +1,7 @@
-using Jaldefen.Mve.Core;
-using Jaldefen.Mve.Visualization;
-using Jaldefen.Mve.Arithmetics;
-using Jaldefen.Mve.Strings.UIComponents;
+using Zcu.Mve.Core;
+using Zcu.Mve.Visualization;
+using Zcu.Mve.Numerics;
+using Zcu.Mve.Strings;
 using System.IO;
 
 namespace Experiments

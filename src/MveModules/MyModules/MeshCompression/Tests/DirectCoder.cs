@@ -1,8 +1,8 @@
 using System;
-using Jaldefen.Mve.Core;
-using Jaldefen.Mve.Visualization;
-using Jaldefen.Mve.Arithmetics;
-using Jaldefen.Mve.Strings.UIComponents;
+using Zcu.Mve.Core;
+using Zcu.Mve.Visualization;
+using Zcu.Mve.Numerics;
+using Zcu.Mve.Strings;
 using System.IO;
 
 namespace Experiments

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Jaldefen.Mve.Core;
-using Jaldefen.Mve.Visualization;
+using Zcu.Mve.Core;
+using Zcu.Mve.Visualization;
 using System.IO;
 
 namespace Experiments
