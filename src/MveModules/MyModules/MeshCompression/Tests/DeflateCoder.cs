@@ -22,6 +22,7 @@ namespace Experiments
 
                 outputBitStream.Flush();
                 zippedOut.Flush();
+                zippedOut.Close();
         }
 
         public static int[] decode(Stream source)

@@ -42,10 +42,12 @@ namespace Experiments
         {
             BinaryReader inputBitStream = new BinaryReader(source);
             int length = inputBitStream.ReadInt32();
+            int min = inputBitStream.ReadInt32();
+            bool wide = source.Length - source.Position >= 2L * length; // encode wrote UInt16s when max - min >= 255
             int[] result = new int[length];
             for (int a = 0; a < length; a++)
             {
-                result[a] = inputBitStream.ReadInt16();
+                result[a] = min + (wide ? inputBitStream.ReadUInt16() : inputBitStream.ReadByte());
             }
             return result;
         }
