@@ -18,9 +18,14 @@ public class CoderTests
     }
 
     [Fact]
-    public void HuffmanCoderRoundTripsContextsAndASingleValue()
+    public void HuffmanCoderRoundTripsContextsInEitherOrderAndASingleValue()
     {
         AssertRoundTrip(Data, (d, s) => HuffmanCoder.encode(d, s, 3, false), HuffmanCoder.decode);
+        AssertRoundTrip(Data, (d, s) => HuffmanCoder.encode(d, s, 3, true), HuffmanCoder.decode);
+        // a length that is no multiple of the context count, with a value of its own at the end
+        int[] longer = Data.Concat(new[] { 1000 }).ToArray();
+        AssertRoundTrip(longer, (d, s) => HuffmanCoder.encode(d, s, 3, false), HuffmanCoder.decode);
+        AssertRoundTrip(longer, (d, s) => HuffmanCoder.encode(d, s, 3, true), HuffmanCoder.decode);
         AssertRoundTrip(Enumerable.Repeat(7, 50).ToArray(), (d, s) => HuffmanCoder.encode(d, s, 1, false), HuffmanCoder.decode);
     }
 
@@ -53,5 +58,14 @@ public class CoderTests
     {
         AssertRoundTrip(Data, (d, s) => DirectCoder.encode(d, s, 3), DirectCoder.decode);
         AssertRoundTrip(Data.Select(v => v * 5).ToArray(), (d, s) => DirectCoder.encode(d, s, 3), DirectCoder.decode);
+        AssertRoundTrip(Data.Select(v => v * 500).ToArray(), (d, s) => DirectCoder.encode(d, s, 3), DirectCoder.decode);
+
+        // two blocks in one stream: each decodes alone
+        MemoryStream stream = new MemoryStream();
+        DirectCoder.encode(Data, stream, 3);
+        DirectCoder.encode(Data, stream, 3);
+        stream.Position = 0;
+        Assert.Equal(Data, DirectCoder.decode(stream));
+        Assert.Equal(Data, DirectCoder.decode(stream));
     }
 }

@@ -26,7 +26,10 @@ namespace Experiments
             {
                 Dictionary<int, HuffmanNode> nodes = new Dictionary<int, HuffmanNode>();
 
-                for (int d = 0; d < data.Length / contextCount; d++)
+                int valueCount = data.Length / contextCount;
+                if (!reorder && context < data.Length % contextCount) valueCount++; // the rest goes round-robin
+                if (reorder && context == contextCount - 1) valueCount += data.Length % contextCount; // or to the last block
+                for (int d = 0; d < valueCount; d++)
                 {
                     int val;
                     if (!reorder)
@@ -109,6 +112,7 @@ namespace Experiments
 
 
             writeInt((uint)contextCount, 10, target);
+            writeBit(target, reorder);
             for (int context = 0; context < contextCount; context++)
             {
                 encodeTable(roots[context], target);
@@ -122,7 +126,7 @@ namespace Experiments
                 if (!reorder)
                     code = codeTables[d % contextCount][data[d]];
                 else
-                    code = codeTables[d / dataPerContext][data[d]];
+                    code = codeTables[Math.Min(d / dataPerContext, contextCount - 1)][data[d]];
 
                 for (int i = 0; i < code.Length; i++)
                 {
@@ -139,6 +143,7 @@ namespace Experiments
             buffer = 0;
 
             int contextCount = (int)readInt(10, source);
+            bool reorder = readBit(source);
             HuffmanNode[] roots = new HuffmanNode[contextCount];
 
             for (int context = 0; context < contextCount; context++)
@@ -162,6 +167,7 @@ namespace Experiments
 
                     context1++;
                     if (context1 == contextCount) context1 = 0;
+                    if (reorder) context1 = Math.Min(i1 / (dataCount / contextCount), contextCount - 1);
                     currentHead = roots[context1];
                 }
                 else

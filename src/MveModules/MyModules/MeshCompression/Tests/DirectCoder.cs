@@ -21,6 +21,7 @@ namespace Experiments
             BinaryWriter outputBitStream = new BinaryWriter(target);
             outputBitStream.Write(data.Length);
             outputBitStream.Write(min);
+            outputBitStream.Write(max);
             if (max - min < 255)
             {
                 for (int a = 0; a < data.Length; a++)
@@ -28,11 +29,18 @@ namespace Experiments
                     outputBitStream.Write((byte)(data[a] - min));
                 }
             }
-            else
+            else if (max - min < 65535)
             {
                 for (int a = 0; a < data.Length; a++)
                 {
                     outputBitStream.Write((UInt16)(data[a] - min));
+                }
+            }
+            else
+            {
+                for (int a = 0; a < data.Length; a++)
+                {
+                    outputBitStream.Write(data[a] - min);
                 }
             }
             outputBitStream.Flush();
@@ -43,11 +51,11 @@ namespace Experiments
             BinaryReader inputBitStream = new BinaryReader(source);
             int length = inputBitStream.ReadInt32();
             int min = inputBitStream.ReadInt32();
-            bool wide = source.Length - source.Position >= 2L * length; // encode wrote UInt16s when max - min >= 255
+            int max = inputBitStream.ReadInt32();
             int[] result = new int[length];
             for (int a = 0; a < length; a++)
             {
-                result[a] = min + (wide ? inputBitStream.ReadUInt16() : inputBitStream.ReadByte());
+                result[a] = min + (max - min < 255 ? inputBitStream.ReadByte() : max - min < 65535 ? inputBitStream.ReadUInt16() : inputBitStream.ReadInt32());
             }
             return result;
         }
