@@ -10,10 +10,6 @@ namespace Experiments
         private static byte buffer;
         private static int position;
 
-        public HuffmanCoder()
-        {
-        }
-
         public static void encode(int[] data, Stream target, int contextCount, bool reorder)
         {
             position = 0;
@@ -47,20 +43,20 @@ namespace Experiments
                     }
                 }
 
-                HuffmanNode[] rootsTemp = new HuffmanNode[nodes.Values.Count];
+                HuffmanNode[] leaves = new HuffmanNode[nodes.Values.Count];
 
                 int index = 0;
                 foreach (HuffmanNode n in nodes.Values)
                 {
-                    rootsTemp[index] = n;
+                    leaves[index] = n;
                     index++;
                 }
 
-                Array.Sort(rootsTemp);
+                Array.Sort(leaves);
 
-                if (rootsTemp.Length > 1)
+                if (leaves.Length > 1)
                 {
-                    List<HuffmanNode> queue1 = new List<HuffmanNode>(rootsTemp);
+                    List<HuffmanNode> queue1 = new List<HuffmanNode>(leaves);
                     List<HuffmanNode> queue2 = new List<HuffmanNode>();
 
                     while (queue1.Count + queue2.Count > 1)
@@ -102,7 +98,7 @@ namespace Experiments
                 }
                 else
                 {
-                    roots[context] = rootsTemp[0];
+                    roots[context] = leaves[0];
                 }
 
                 codeTables[context] = new Dictionary<int, bool[]>();
@@ -122,7 +118,7 @@ namespace Experiments
             int dataPerContext = data.Length / contextCount;
             for (int d = 0; d < data.Length; d++)
             {
-                bool[] code = null;
+                bool[] code;
                 if (!reorder)
                     code = codeTables[d % contextCount][data[d]];
                 else
@@ -155,20 +151,20 @@ namespace Experiments
             int dataCount = (int)readInt(30, source);
             int[] data = new int[dataCount];
 
-            int i1 = 0;
-            int context1 = 0;
-            HuffmanNode currentHead = roots[context1];
-            while (i1 < dataCount)
+            int i = 0;
+            int currentContext = 0;
+            HuffmanNode currentHead = roots[currentContext];
+            while (i < dataCount)
             {
                 if (currentHead.isLeaf)
                 {
-                    data[i1] = currentHead.value;
-                    i1++;
+                    data[i] = currentHead.value;
+                    i++;
 
-                    context1++;
-                    if (context1 == contextCount) context1 = 0;
-                    if (reorder) context1 = Math.Min(i1 / (dataCount / contextCount), contextCount - 1);
-                    currentHead = roots[context1];
+                    currentContext++;
+                    if (currentContext == contextCount) currentContext = 0;
+                    if (reorder) currentContext = Math.Min(i / (dataCount / contextCount), contextCount - 1);
+                    currentHead = roots[currentContext];
                 }
                 else
                 {
@@ -304,33 +300,33 @@ namespace Experiments
 
         private static void writeInt(uint n, int bitCount, Stream s)
         {
-            uint index = 1;
+            uint mask = 1;
             for (int i = 0; i < bitCount; i++)
             {
-                if ((index & n) != 0)
+                if ((mask & n) != 0)
                     writeBit(s, true);
                 else
                     writeBit(s, false);
 
-                index *= 2;
+                mask *= 2;
             }
         }
 
         private static uint readInt(int bitCount, Stream s)
         {
-            uint i = 0;
-            uint index = 1;
+            uint n = 0;
+            uint mask = 1;
             for (int c = 0; c < bitCount; c++)
             {
-                if (readBit(s) == true)
+                if (readBit(s))
                 {
-                    i += index;
+                    n += mask;
                 }
 
-                index *= 2;
+                mask *= 2;
             }
 
-            return i;
+            return n;
         }
         
         private static void FlushStream(Stream s)
