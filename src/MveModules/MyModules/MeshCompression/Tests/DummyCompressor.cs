@@ -26,11 +26,8 @@ namespace Experiments
             UniformDataArray anim = (UniformDataArray)GetInput("Input animation");
 
             int frames = anim.Count;
-            UnstrGrid fr;
-
-            UniformDataArray tris;
-            fr = (UnstrGrid)anim[0];
-            tris = fr.GetCells(typeof(Triangle))[0];
+            UnstrGrid fr = (UnstrGrid)anim[0];
+            UniformDataArray tris = fr.GetCells(typeof(Triangle))[0];
             int verticesCount = fr.Points.Count;
 
 
@@ -41,14 +38,14 @@ namespace Experiments
             for (int frame = 0; frame < frames; frame++)
             {
                 UnstrGrid ug = new UnstrGrid();
-                UnstrGrid uns1 = (UnstrGrid)anim[frame];
+                UnstrGrid inputFrame = (UnstrGrid)anim[frame];
                 ug.AddCells("triangles", tris);
 
                 UniformDataArray points = new UniformDataArray(typeof(Point3D), verticesCount);
 
                 for (int p = 0; p < verticesCount; p++)
                 {
-                    Point3D point = (Point3D)uns1.Points[p];
+                    Point3D point = (Point3D)inputFrame.Points[p];
                     int X=(int)Math.Round(point.X / quantizationConstant);
                     values.Add(X);
                     int Y=(int)Math.Round(point.Y / quantizationConstant);
@@ -56,17 +53,16 @@ namespace Experiments
                     int Z=(int)Math.Round(point.Z / quantizationConstant);
                     values.Add(Z);
 
-                    Point3D newPoint = new Point3D((X)*quantizationConstant, (Y) * quantizationConstant, (Z) * quantizationConstant);
+                    Point3D newPoint = new Point3D(X * quantizationConstant, Y * quantizationConstant, Z * quantizationConstant);
                     points[p] = newPoint;
                 }
                 ug.Points = points;
                 result[frame] = ug;
             }
-            MemoryStream f;
-            f=new MemoryStream();
+            MemoryStream f = new MemoryStream();
             HuffmanCoder.encode(values.ToArray(), f, 1, false);
-            int KBs=(int)f.Position;
-            double bpfv=KBs*8.0/(frames*verticesCount);
+            int byteCount=(int)f.Position;
+            double bpfv=byteCount*8.0/(frames*verticesCount);
             
             base.WriteLog("bpfv",bpfv);
             SetOutput("Output animation", result, false);
