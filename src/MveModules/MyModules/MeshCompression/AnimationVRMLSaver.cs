@@ -84,12 +84,12 @@ namespace Experiments
             double Dist = 1;
             double minX = max, minY = max, minZ = max;
             double maxX = -max, maxY = -max, maxZ = -max;
-            double qq = Math.Pow(10, digitCount);
+            double scale = Math.Pow(10, digitCount);
             for (int f1 = 0; f1 < a.Count; f1++)
             {
                 Point3D point1;
-                UnstrGrid uns1 = (UnstrGrid)a[f1];
-                points = uns1.Points;
+                UnstrGrid frame = (UnstrGrid)a[f1];
+                points = frame.Points;
                 for (int p = 0; p < points.Count; p++)
                 {
                     point1 = (Point3D)points[p];
@@ -109,13 +109,12 @@ namespace Experiments
 
             StreamWriter fs = new StreamWriter(fileName, false);
             fs.WriteLine("#VRML V2.0 utf8\r\n# Produced by Pat Example, pat@mail.example");
-            string Vpx, Vpy, Vpz;
             double Vppx, Vppy, Vppz;
             if (optimize)
             {
-                Vppx = ((maxX - minX) / 2) / Dist * qq;
-                Vppy = ((maxY - minY) / 2) / Dist * qq;
-                Vppz = ((maxZ - minZ) / 2) / Dist * qq + qq;
+                Vppx = ((maxX - minX) / 2) / Dist * scale;
+                Vppy = ((maxY - minY) / 2) / Dist * scale;
+                Vppz = ((maxZ - minZ) / 2) / Dist * scale + scale;
             }
             else
             {
@@ -129,8 +128,8 @@ namespace Experiments
             fs.WriteLine("\r\nGroup {\r\n\tchildren [\r\n\t\tShape {\r\n\t\t\tappearance Appearance {\r\n\t\t\t\tmaterial Material {\r\n\t\t\t\t\tdiffuseColor 1.0 0.83 0.0\r\n\t\t\t\t\tambientIntensity 0.3333\r\n\t\t\t\t\tspecularColor 0.8 0.8 0.8\r\n\t\t\t\t\tshininess 0.5\r\n\t\t\t\t\ttransparency 0\r\n\t\t\t\t}\r\n\t\t\t}\r\n\t\t\tgeometry IndexedFaceSet {\r\n\t\t\t\tsolid FALSE\r\n                creaseAngle "+creaseAngle.ToString(Globals.nfi)+"\r\n\t\t\t\tcoord DEF co Coordinate {\r\n\t\t\t\t\tpoint [");
 
 
-            UnstrGrid firstu = (UnstrGrid)a[0];
-            points = firstu.Points;
+            UnstrGrid firstFrame = (UnstrGrid)a[0];
+            points = firstFrame.Points;
 
 
             int pointsCount =  points.Count ;
@@ -143,9 +142,9 @@ namespace Experiments
                 if (optimize)
                 {
                     int xx,yy,zz;
-                    xx = (int)(((point.X - minX) / Dist * qq));
-                    yy = (int)(((point.Y - minY) / Dist * qq));
-                    zz = (int)(((point.Z - minZ) / Dist * qq));
+                    xx = (int)(((point.X - minX) / Dist * scale));
+                    yy = (int)(((point.Y - minY) / Dist * scale));
+                    zz = (int)(((point.Z - minZ) / Dist * scale));
 
                     fs.WriteLine(xx + " " + yy + " " + zz + ",");
                 }
@@ -153,7 +152,7 @@ namespace Experiments
                                             fs.WriteLine(point.X.ToString(f, Globals.nfi) + " " + point.Y.ToString(f, Globals.nfi) + " " + point.Z.ToString(f, Globals.nfi) + ",");
             }
             fs.WriteLine("]\r\n}\r\ncoordIndex [");
-            UniformDataArray triangles = firstu.GetCells(typeof(Triangle))[0];
+            UniformDataArray triangles = firstFrame.GetCells(typeof(Triangle))[0];
 
             foreach (Triangle t in triangles)
                 fs.WriteLine(t.V1 + "," + t.V2 + "," + t.V3 + ",-1,");
@@ -162,7 +161,7 @@ namespace Experiments
             UniformDataArray normals = null;
             if (saveNormals)
             {
-                normals = firstu.GetPointAttrs(typeof(Normal3D))[0];
+                normals = firstFrame.GetPointAttrs(typeof(Normal3D))[0];
             }
 
             fs.WriteLine("]\r\n\t\t\t\ttexCoordIndex [ \r\n\t\t\t\t]");
@@ -196,17 +195,17 @@ namespace Experiments
 
                 for (int f1 = 0; f1 < a.Count; f1++)
                 {
-                    UnstrGrid wwFile = (UnstrGrid)a[f1];
-                    points = wwFile.Points;
+                    UnstrGrid frame = (UnstrGrid)a[f1];
+                    points = frame.Points;
                     for (int points_i = 0; points_i < pointsCount; points_i++)
                 {
                         Point3D point = (Point3D)points[points_i];
                         if (optimize)
                         {
                             int xx, yy, zz;
-                            xx = (int)(((point.X-minX)  / Dist * qq));
-                            yy = (int)(((point.Y - minY) / Dist * qq));
-                            zz = (int)(((point.Z -minZ) / Dist * qq));
+                            xx = (int)(((point.X-minX)  / Dist * scale));
+                            yy = (int)(((point.Y - minY) / Dist * scale));
+                            zz = (int)(((point.Z -minZ) / Dist * scale));
 
                             fs.WriteLine(xx + " " + yy + " " + zz + ",");
                         }
@@ -227,8 +226,8 @@ namespace Experiments
 
                 for (int f1 = 0; f1 < a.Count; f1++)
                 {
-                    UnstrGrid wwFile = (UnstrGrid)a[f1];
-                    normals = wwFile.GetPointAttrs(typeof(Normal3D))[0];
+                    UnstrGrid frame = (UnstrGrid)a[f1];
+                    normals = frame.GetPointAttrs(typeof(Normal3D))[0];
                     for (int points_i = 0; points_i < pointsCount; points_i++)
                     {
                         Normal3D n = (Normal3D)normals[points_i];
