@@ -86,7 +86,7 @@ namespace Experiments
                 int pointCount = 0;
                 int keyCount = 0;
                 List<Triangle> triangles = new List<Triangle>();
-                bool waitingForCoordIndex = false;
+                bool waitingForKeys = false;
                 StreamReader streamReader = new StreamReader(fileName);
                 string line = "";
                 while (line != null)
@@ -139,13 +139,13 @@ namespace Experiments
                     }
                     //finding coord interpolator
                     if (line.Contains("CoordinateInterpolator"))
-                        waitingForCoordIndex = true;
+                        waitingForKeys = true;
                     //count keys
                     if (line.Contains("key ["))
                     {
-                        if (waitingForCoordIndex)
+                        if (waitingForKeys)
                         {
-                            waitingForCoordIndex = false;
+                            waitingForKeys = false;
                             line = line.Substring(line.IndexOf("[") + 1);
                             while (line != null && !line.Contains("]"))
                             {
