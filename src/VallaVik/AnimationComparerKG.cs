@@ -44,9 +44,8 @@ namespace Experiments
             }
             UniformDataArray animationA = (UniformDataArray) GetInput("AnimationA");
             UniformDataArray animationB = (UniformDataArray)GetInput("AnimationB");
-            int frameCount;
             int pointCount = ((UnstrGrid)animationA[0]).Points.Count;
-            frameCount = animationA.Count;
+            int frameCount = animationA.Count;
             double[,] meanFrame = new double[frameCount, 3]; //coordinates [frame, xyz]
             for (int p = 0; p < pointCount; p++)
             {
